@@ -1,0 +1,3 @@
+namespace Migration.Core.Exceptions;
+
+public class InvalidClientException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace Migration.Core.Exceptions;
+
+public class InvalidConfigurationException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace Migration.Core.Exceptions;
+
+public class NotAuthenticatedException(string message) : Exception(message);

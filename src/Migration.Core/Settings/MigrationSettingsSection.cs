@@ -1,0 +1,6 @@
+namespace Migration.Core.Settings;
+
+public class MigrationSettingsSection
+{
+    public UsersSection Users { get; set; } = new();
+}
