@@ -1,0 +1,1 @@
+AuthServer.AuthorizationServer.Build(args).Run();
