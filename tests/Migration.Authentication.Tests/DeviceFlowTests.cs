@@ -1,4 +1,5 @@
 using AuthServer;
+using IdentityModel.Client;
 using Microsoft.AspNetCore.Builder;
 using Migration.Authentication.OAuth;
 using Migration.Core.Exceptions;
@@ -48,6 +49,16 @@ public class DeviceFlowTests : IAsyncLifetime
         (await http.GetAsync(authorization.VerificationUriComplete + "&deny=true")).EnsureSuccessStatusCode();
 
         await Assert.ThrowsAsync<NotAuthenticatedException>(() => client.RequestTokenAsync(authorization));
+    }
+
+    [Fact]
+    public async Task MissingDeviceCodeThrowsInsteadOfSpinning()
+    {
+        var authorization = await ProtocolResponse.FromHttpResponseAsync<DeviceAuthorizationResponse>(
+            new HttpResponseMessage { Content = new StringContent("""{"user_code":"ABCD","interval":1}""") });
+
+        await Assert.ThrowsAsync<InvalidConfigurationException>(
+            () => Task.Run(() => Client().RequestTokenAsync(authorization)).WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
     [Fact]

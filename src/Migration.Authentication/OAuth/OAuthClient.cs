@@ -19,7 +19,7 @@ public class OAuthClient : IOAuthClient
         // The device code and token endpoints are both built as paths under AuthorityUrl.
         var discoveryEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/device/code";
 
-        var client = new HttpClient();
+        using var client = new HttpClient();
 
         var response = await client.RequestDeviceAuthorizationAsync(new DeviceAuthorizationRequest
         {
@@ -55,17 +55,17 @@ public class OAuthClient : IOAuthClient
     /// </summary>
     public async Task<TokenResponse> RequestTokenAsync(DeviceAuthorizationResponse authorizeResponse)
     {
-        var client = new HttpClient();
+        using var client = new HttpClient();
 
         TokenResponse tokenResponse;
 
         while (true)
         {
-            // With no device code there is nothing to poll for. This branch loops again without
-            // waiting or sending a request.
+            // With no device code there is nothing to poll for, so this is reported as a
+            // configuration problem.
             if (authorizeResponse.DeviceCode == null)
             {
-                continue;
+                throw new InvalidConfigurationException("Device authorization response has no device code.");
             }
 
             var discoveryEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/token";
