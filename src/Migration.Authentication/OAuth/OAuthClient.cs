@@ -17,13 +17,13 @@ public class OAuthClient : IOAuthClient
     public async Task<DeviceAuthorizationResponse> RequestAuthorizationAsync()
     {
         // The device code and token endpoints are both built as paths under AuthorityUrl.
-        var discoveryEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/device/code";
+        var deviceAuthorizationEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/device/code";
 
         using var client = new HttpClient();
 
         var response = await client.RequestDeviceAuthorizationAsync(new DeviceAuthorizationRequest
         {
-            Address = discoveryEndpoint,
+            Address = deviceAuthorizationEndpoint,
             ClientId = Settings.Users.SitecorePortal.ClientId,
             ClientCredentialStyle = ClientCredentialStyle.PostBody,
             Parameters =
@@ -68,11 +68,11 @@ public class OAuthClient : IOAuthClient
                 throw new InvalidConfigurationException("Device authorization response has no device code.");
             }
 
-            var discoveryEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/token";
+            var tokenEndpoint = Settings.Users.SitecorePortal.AuthorityUrl + "/oauth/token";
 
             tokenResponse = await client.RequestDeviceTokenAsync(new DeviceTokenRequest
             {
-                Address = discoveryEndpoint,
+                Address = tokenEndpoint,
                 ClientId = Settings.Users.SitecorePortal.ClientId,
                 DeviceCode = authorizeResponse.DeviceCode!,
                 ClientCredentialStyle = ClientCredentialStyle.PostBody
