@@ -74,7 +74,7 @@ public class OAuthClient : IOAuthClient
             {
                 Address = tokenEndpoint,
                 ClientId = Settings.Users.SitecorePortal.ClientId,
-                DeviceCode = authorizeResponse.DeviceCode!,
+                DeviceCode = authorizeResponse.DeviceCode,
                 ClientCredentialStyle = ClientCredentialStyle.PostBody
             });
 
